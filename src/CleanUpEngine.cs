@@ -74,17 +74,19 @@ namespace D5CCeanUpTool
                             {
                                 var str = v.ToString();
 
-                                // Registry paths and probed paths can differ only by a trailing
-                                // slash, so Contains may still let one install appear twice.
-                                if(VerifyInstallPath(str) && !mMaxInstallPaths.Contains(str))
+                                // Registry paths and probed paths can differ by a trailing slash
+                                // or letter case, so both are ignored when paths are compared.
+                                if(VerifyInstallPath(str) && !mMaxInstallPaths.Exists(p => string.Equals(p.TrimEnd('\\'), str.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase)))
                                 {
                                     mMaxInstallPaths.Add(str);
                                 }
                             }
+                            rkInstall.Close();
                         }
                     }
                 }
             }
+            rkBase.Close();
         }
 
         public void FindMaxWithPossiblePaths()
@@ -97,12 +99,11 @@ namespace D5CCeanUpTool
             {
                 for(int year = 2017; year <= 2030; year++)
                 {
-                    // The trailing backslash is kept so probed paths keep one form when Contains
-                    // compares them.
+                    // The trailing backslash is kept so probed paths keep one form.
                     var path = Path.Combine(root, "3ds Max " + year + @"\");
                     if (Directory.Exists(path))
                     {
-                        if (VerifyInstallPath(path) && !mMaxInstallPaths.Contains(path))
+                        if (VerifyInstallPath(path) && !mMaxInstallPaths.Exists(p => string.Equals(p.TrimEnd('\\'), path.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase)))
                         {
                             mMaxInstallPaths.Add(path);
                         }
@@ -230,10 +231,8 @@ namespace D5CCeanUpTool
 
                                         foreach (System.Xml.XmlNode child2 in child)
                                         {
-                                            // An element without a Name attribute throws here, the
-                                            // catch below swallows it, and the file is left
-                                            // unsaved.
-                                            var name = child2.Attributes["Name"].Value;
+                                            // Nodes without a Name attribute are skipped.
+                                            var name = child2.Attributes?["Name"]?.Value;
                                             if (name == "MELVONIA 转换器" || name == "MELVONIA Convertor" || name == "MELVONIA Converter")
                                             {
                                                 parent = child;
@@ -268,7 +267,7 @@ namespace D5CCeanUpTool
                                     System.Xml.XmlNode oldChild = null;
                                     foreach (System.Xml.XmlNode child in root)
                                     {
-                                        var title = child.Attributes["title"].Value;
+                                        var title = child.Attributes?["title"]?.Value;
                                         if (title == "MELVONIA 转换器" || title == "MELVONIA Convertor" || title == "MELVONIA Converter")
                                         {
                                             oldChild = child;

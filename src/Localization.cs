@@ -49,7 +49,7 @@ namespace D5CCeanUpTool
         {
             mStringTable = new Dictionary<string, string>();
             // Only the exact name zh-CN gets Chinese; zh-TW and every other culture get English.
-            if (System.Globalization.CultureInfo.CurrentCulture.Name == "zh-CN")
+            if (CultureInfo.CurrentCulture.Name == "zh-CN")
             {
                 InitCHS();
             }

@@ -17,8 +17,7 @@ namespace D5CCeanUpTool
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // The title adds the assembly version to the fixed name.
-            string title = "D5Conveter Clean Up Tool Beta " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            Title = title;
+            Title = "D5Conveter Clean Up Tool Beta " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             // The engine must exist before SelectionPage loads, since every page reads
             // CleanUpEngine.Instance.

@@ -39,7 +39,7 @@ namespace D5CCeanUpTool
         private void CRemoveMenu_Click(object sender, RoutedEventArgs e)
         {
             // Must be set before FinPage loads, since FinPage reads the flag once when it loads.
-            CleanUpEngine.Instance.mRemoveMenu = CRemoveMenu.IsChecked == true ? true : false;
+            CleanUpEngine.Instance.mRemoveMenu = CRemoveMenu.IsChecked == true;
         }
     }
 }

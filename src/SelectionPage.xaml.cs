@@ -81,7 +81,7 @@ namespace D5CCeanUpTool
             var engine = CleanUpEngine.Instance;
             // Must be set before ReportPage runs PopulateLists, because EnumMaxPathItems reads
             // this flag when it builds its lists.
-            engine.mRemoveShared = CRemoveShared.IsChecked == true ? true : false;
+            engine.mRemoveShared = CRemoveShared.IsChecked == true;
         }
     }
 }

@@ -27,9 +27,9 @@ namespace D5CCeanUpTool
         /// </summary>
         bool VerifyInstallPath(string path)
         {
-            var path1 = Path.Combine(path, "3dsmax.exe");
-            var path2 = Path.Combine(path, "Plugins");
-            if (File.Exists(path1) && Directory.Exists(path2))
+            var exePath = Path.Combine(path, "3dsmax.exe");
+            var pluginsPath = Path.Combine(path, "Plugins");
+            if (File.Exists(exePath) && Directory.Exists(pluginsPath))
             {
                 return true;
             }
@@ -165,58 +165,58 @@ namespace D5CCeanUpTool
                     if (cfgPath.Length > 3)
                     {
                         var suffix = cfgPath.Substring(cfgPath.Length - 3, 3);
-                        string path1 = null;
-                        string path2 = null;
+                        string overlayPath = null;
+                        string menuPath = null;
                         switch (suffix)
                         {
                             case "CHS":
-                                path1 = Path.Combine(cfgPath, @"zh-CN\UI\MaxActionItemsOverlay.xml");
-                                path2 = Path.Combine(cfgPath, @"zh-CN\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
+                                overlayPath = Path.Combine(cfgPath, @"zh-CN\UI\MaxActionItemsOverlay.xml");
+                                menuPath = Path.Combine(cfgPath, @"zh-CN\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
                                 break;
                             case "ENU":
-                                path1 = Path.Combine(cfgPath, @"en-US\UI\MaxActionItemsOverlay.xml");
-                                path2 = Path.Combine(cfgPath, @"en-US\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
+                                overlayPath = Path.Combine(cfgPath, @"en-US\UI\MaxActionItemsOverlay.xml");
+                                menuPath = Path.Combine(cfgPath, @"en-US\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
                                 break;
                             case "PTB":
-                                path1 = Path.Combine(cfgPath, @"pt-BR\UI\MaxActionItemsOverlay.xml");
-                                path2 = Path.Combine(cfgPath, @"pt-BR\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
+                                overlayPath = Path.Combine(cfgPath, @"pt-BR\UI\MaxActionItemsOverlay.xml");
+                                menuPath = Path.Combine(cfgPath, @"pt-BR\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
                                 break;
                             case "FRA":
-                                path1 = Path.Combine(cfgPath, @"fr-FR\UI\MaxActionItemsOverlay.xml");
-                                path2 = Path.Combine(cfgPath, @"fr-FR\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
+                                overlayPath = Path.Combine(cfgPath, @"fr-FR\UI\MaxActionItemsOverlay.xml");
+                                menuPath = Path.Combine(cfgPath, @"fr-FR\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
                                 break;
                             case "DEU":
-                                path1 = Path.Combine(cfgPath, @"de-DE\UI\MaxActionItemsOverlay.xml");
-                                path2 = Path.Combine(cfgPath, @"de-DE\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
+                                overlayPath = Path.Combine(cfgPath, @"de-DE\UI\MaxActionItemsOverlay.xml");
+                                menuPath = Path.Combine(cfgPath, @"de-DE\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
                                 break;
                             case "JPN":
-                                path1 = Path.Combine(cfgPath, @"ja-JP\UI\MaxActionItemsOverlay.xml");
-                                path2 = Path.Combine(cfgPath, @"ja-JP\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
+                                overlayPath = Path.Combine(cfgPath, @"ja-JP\UI\MaxActionItemsOverlay.xml");
+                                menuPath = Path.Combine(cfgPath, @"ja-JP\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
                                 break;
                             case "KOR":
-                                path1 = Path.Combine(cfgPath, @"ko-KR\UI\MaxActionItemsOverlay.xml");
-                                path2 = Path.Combine(cfgPath, @"ko-KR\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
+                                overlayPath = Path.Combine(cfgPath, @"ko-KR\UI\MaxActionItemsOverlay.xml");
+                                menuPath = Path.Combine(cfgPath, @"ko-KR\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
                                 break;
                             // Unknown suffixes fall back to the en-US layout.
                             default:
-                                path1 = Path.Combine(cfgPath, @"en-US\UI\MaxActionItemsOverlay.xml");
-                                path2 = Path.Combine(cfgPath, @"en-US\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
+                                overlayPath = Path.Combine(cfgPath, @"en-US\UI\MaxActionItemsOverlay.xml");
+                                menuPath = Path.Combine(cfgPath, @"en-US\UI\Workspaces\usersave\Workspace1__usersave__.mnux");
                                 break;
                         }
 
-                        if (path1 != null)
+                        if (overlayPath != null)
                         {
-                            if (File.Exists(path1))
+                            if (File.Exists(overlayPath))
                             {
                                 // remove entries in MaxActionItemsOverlay.xml
                                 try
                                 {
                                     // Path.Combine returns its second argument when that argument
-                                    // is rooted, so the backup is written as path1 + ".bak" beside
-                                    // the original.
-                                    File.Copy(path1, Path.Combine(path1, path1 + ".bak"), true);
+                                    // is rooted, so the backup is written as overlayPath + ".bak"
+                                    // beside the original.
+                                    File.Copy(overlayPath, Path.Combine(overlayPath, overlayPath + ".bak"), true);
                                     System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-                                    doc.Load(path1);
+                                    doc.Load(overlayPath);
                                     var root = doc["Actions"];
                                     System.Xml.XmlNode parent = null;
                                     System.Xml.XmlNode oldChild = null;
@@ -247,7 +247,7 @@ namespace D5CCeanUpTool
                                     {
                                         parent.RemoveChild(oldChild);
                                     }
-                                    doc.Save(path1);
+                                    doc.Save(overlayPath);
                                 }
                                 catch (Exception e)
                                 {
@@ -258,11 +258,11 @@ namespace D5CCeanUpTool
                                 try
                                 {
                                     // The menu file is edited only when the overlay file exists;
-                                    // if path2 is missing, File.Copy throws and this step is
+                                    // if menuPath is missing, File.Copy throws and this step is
                                     // skipped.
-                                    File.Copy(path2, Path.Combine(path2, path2 + ".bak"), true);
+                                    File.Copy(menuPath, Path.Combine(menuPath, menuPath + ".bak"), true);
                                     System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-                                    doc.Load(path2);
+                                    doc.Load(menuPath);
                                     var root = doc["ADSK_MNU"]["MenuManager"];
                                     System.Xml.XmlNode oldChild = null;
                                     foreach (System.Xml.XmlNode child in root)
@@ -279,7 +279,7 @@ namespace D5CCeanUpTool
                                         root.RemoveChild(oldChild);
                                     }
 
-                                    doc.Save(path2);
+                                    doc.Save(menuPath);
                                 }
                                 catch (Exception e)
                                 {
